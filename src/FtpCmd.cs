@@ -10,6 +10,8 @@ using Lib.Log;
 
 namespace Lib.Transfer
 {
+    using Task = System.Threading.Tasks.Task;
+
     /// <summary>
     /// Wraps one FluentFTP client; after a failure the client is replaced, so later calls start on
     /// a fresh connection.

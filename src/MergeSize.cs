@@ -11,7 +11,7 @@ namespace Lib.Transfer
         private long _currSize;
         private long _totalSize;
         private long _initTotalSize;
-        private readonly SyncDictionary<object, TwoSize> _dic = new SyncDictionary<object, TwoSize>();
+        private readonly SyncDictionary<object, TwoSizesEventArgs> _dic = new SyncDictionary<object, TwoSizesEventArgs>();
         private readonly object _lockObj_P = new object();
 
         public void Update(object t, long currSize, long totalSize)
@@ -20,7 +20,7 @@ namespace Lib.Transfer
             // a half-written state.
             lock (this._dic.SyncRoot)
             {
-                this._dic[t] = new TwoSize(currSize, totalSize);
+                this._dic[t] = new TwoSizesEventArgs(currSize, totalSize);
                 long curr = 0;
                 long total = 0;
                 foreach (var ts in _dic.Values)

@@ -58,7 +58,7 @@ namespace Lib.Transfer
           }
         }
 
-        return TaskStatus;
+        return (MergeTaskStatus)TaskStatus;
       }
     }
     /// <summary>

@@ -89,7 +89,7 @@ namespace Lib.Transfer
                 // silently, and any other exception raises Faulted.
                 try
                 {
-                    await RetryTask.RetryAsync(DoTransfer(token), token, (str, ex) => _log.Info(str, ex), 2, 1000);
+                    await RetryTask.RetryAsync(() => DoTransfer(token), token, (str, ex) => _log.Info(str, ex), 2, 1000);
 
                     _log.Info("Finished start.");
                     OnFinished();

@@ -2,6 +2,7 @@ using Lib.Base;
 using Lib.Log;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace Lib.Transfer

@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 
 namespace Lib.Transfer
 {
+    using Task = System.Threading.Tasks.Task;
+
     /// <summary>
     /// Expands the chosen source paths into one TransferPath per transfer job.
     /// </summary>

@@ -5,10 +5,10 @@ namespace Lib.Transfer
     /// <summary>
     /// Carries the exception that put a transfer into the faulted state.
     /// </summary>
-    public class TransFaultedEventArgs : EventArgs
+    public class FaultedEventArgs : EventArgs
     {
         public Exception Exception { get; }
-        public TransFaultedEventArgs(Exception exception)
+        public FaultedEventArgs(Exception exception)
         {
             Exception = exception;
         }
