@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+
+namespace Lib.Transfer.Tests
+{
+    /// <summary>
+    /// Temporary folders and files of random bytes for the tests.
+    /// </summary>
+    internal static class TestFiles
+    {
+        public static string NewDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "lib-transfer-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static byte[] Make(string path, int size)
+        {
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, bytes);
+            return bytes;
+        }
+
+        public static TransferPath Local(string source, string target, bool isSourceDir = false, bool isTargetDir = false,
+            bool isRecursive = false)
+        {
+            return new TransferPath(new SourcePath(new LocalDiskPath(source, isSourceDir, isRecursive)),
+                new TargetPath(new LocalDiskPath(target, isTargetDir)));
+        }
+    }
+}
