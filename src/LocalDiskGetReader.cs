@@ -23,6 +23,7 @@ namespace Lib.Transfer
             // In the done case the stream stays open too, and Dispose closes it.
             if (initPosition == fileSize)
                 return (null, fileSize, true);
+            _stream.Seek(initPosition, SeekOrigin.Begin);
             return (_stream, fileSize, false);
         }
 

@@ -30,9 +30,9 @@ namespace Lib.Transfer
                 return;
             }
 
+            WriteStream = writeStream;
             var (readStream, totalSize, finished) = _getReadStream.GetReadStream(initPosition);
 
-            WriteStream = writeStream;
             ReadStream = readStream;
             TotalSize = totalSize;
             InitPosition = initPosition;
