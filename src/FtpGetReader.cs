@@ -18,7 +18,7 @@ namespace Lib.Transfer
         public (Stream readStream, long totalSize, bool finished) GetReadStream(long initPosition)
         {
             // Kept in a field so the data stream opened from it stays usable until Dispose.
-            _client = new FtpClient(_path.Host, _path.UserName, _path.Password);
+            _client = new FtpClient(_path.Host, _path.Port, _path.UserName, _path.Password);
 
             long fileSize = _client.GetFileSize(_path.Path);
             // Target already holds the whole remote file, so no stream is opened and the copy
@@ -35,7 +35,7 @@ namespace Lib.Transfer
         /// </summary>
         public long GetFileTotalSize()
         {
-            using (var ftpClient = new FtpClient(_path.Host, _path.UserName, _path.Password))
+            using (var ftpClient = new FtpClient(_path.Host, _path.Port, _path.UserName, _path.Password))
             {
                 return ftpClient.GetFileSize(_path.Path);
             }

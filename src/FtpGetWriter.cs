@@ -16,7 +16,7 @@ namespace Lib.Transfer
 
         public (Stream writeStream, long initPosition, bool isInitPositionEqualsTotalSize) GetWriteStream()
         {
-            _client = new FtpClient(_path.Host, _path.UserName, _path.Password);
+            _client = new FtpClient(_path.Host, _path.Port, _path.UserName, _path.Password);
 
             // A directory target is only created. The -1 offset and done flag keep ReaderWriter
             // from opening a source.
@@ -73,7 +73,7 @@ namespace Lib.Transfer
             //之前存在，但是可能已经被删除，所以增加容错
             try
             {
-                return (_client.OpenWrite(_path.Path, FtpDataType.Binary), initP, false);
+                return (_client.OpenAppend(_path.Path, FtpDataType.Binary), initP, false);
 
             }
             catch (FtpCommandException e)
