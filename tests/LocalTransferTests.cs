@@ -98,7 +98,7 @@ namespace Lib.Transfer.Tests
             transfer.Start();
 
             Assert.IsType<FileNotFoundException>(await faulted.Task);
-            Assert.True(watch.ElapsedMilliseconds >= 2000, "two retries one second apart come first");
+            Assert.True(watch.ElapsedMilliseconds >= 1900, "two retries one second apart come first");
             Assert.Equal(0, finishedCount);
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Lib.Transfer.Tests
 {
@@ -8,6 +10,13 @@ namespace Lib.Transfer.Tests
     /// </summary>
     internal static class TestFiles
     {
+        /// <summary>
+        /// Pausing blocks pool threads until copies stop (RawTransfer.Pause) and the test classes run
+        /// side by side on two cores, so the pool starts with enough threads not to starve.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void StartEnoughPoolThreads() => ThreadPool.SetMinThreads(32, 32);
+
         public static string NewDir()
         {
             var dir = Path.Combine(Path.GetTempPath(), "lib-transfer-tests", Guid.NewGuid().ToString("N"));
