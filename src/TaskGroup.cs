@@ -22,7 +22,7 @@ namespace Lib.Transfer
         private readonly Queue<T> _waiting = new Queue<T>();
         private readonly List<T> _running = new List<T>();
         private readonly List<T> _faulted = new List<T>();
-        private bool _isRunning;
+        private volatile bool _isRunning;
 
         public event EventHandler Finished;
         public event EventHandler<ListEventArgs<T>> Faulted;
@@ -138,6 +138,11 @@ namespace Lib.Transfer
                 }
                 await task.TryFastPrepareToStartAsync();
                 await task.StartAsync();
+                // A pause that came before this start could not stop it, so it is paused now.
+                if (!_isRunning)
+                {
+                    await task.PauseAsync();
+                }
             }
         }
     }

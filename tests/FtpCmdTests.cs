@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using FluentFTP;
 using Xunit;
 
@@ -61,7 +62,7 @@ namespace Lib.Transfer.Tests
         {
             using var cmd = NewCmd(_server);
             var batches = new List<FileListReceivedEventArgs>();
-            var end = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            var end = new TaskCompletionSource<bool>();
             cmd.FileListReceived += (sender, e) => { batches.Add(e); if (e.IsEnd) end.TrySetResult(true); };
             cmd.Exception += (sender, e) => end.TrySetException(e.Exception);
 
@@ -79,7 +80,7 @@ namespace Lib.Transfer.Tests
         {
             using var cmd = NewCmd(_server);
             var batches = new List<FileListReceivedEventArgs>();
-            var failed = new System.Threading.Tasks.TaskCompletionSource<Exception>();
+            var failed = new TaskCompletionSource<Exception>();
             cmd.FileListReceived += (sender, e) => batches.Add(e);
             cmd.Exception += (sender, e) => failed.TrySetResult(e.Exception);
 

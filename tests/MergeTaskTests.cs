@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Lib.Base;
 using Lib.Log;
 using Xunit;
@@ -21,9 +22,9 @@ namespace Lib.Transfer.Tests
             return new TransferPaths(new List<TransferPath> { TestFiles.Local(Path.Combine(_dir, source), Path.Combine(_dir, target), true, true, isRecursive) });
         }
 
-        private static System.Threading.Tasks.TaskCompletionSource<bool> NewSignal()
+        private static TaskCompletionSource<bool> NewSignal()
         {
-            return new System.Threading.Tasks.TaskCompletionSource<bool>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+            return new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         }
 
         [Theory]
@@ -161,9 +162,9 @@ namespace Lib.Transfer.Tests
             }
 
             public string Called { get; private set; }
-            public System.Threading.Tasks.Task Running { get; private set; }
+            public Task Running { get; private set; }
 
-            public override System.Threading.Tasks.Task Download(string url, string savePath)
+            public override Task Download(string url, string savePath)
             {
                 Called = $"{url}>{savePath}";
                 if (url == "refused")

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Lib.Base
 {
@@ -70,7 +71,7 @@ namespace Lib.Base
         /// </summary>
         public Task BeginInvoke(Func<Task> func)
         {
-            var tcs = new System.Threading.Tasks.TaskCompletionSource<Task>();
+            var tcs = new TaskCompletionSource<Task>();
             _queue.Add(() =>
             {
                 try
@@ -82,7 +83,7 @@ namespace Lib.Base
                     tcs.SetException(ex);
                 }
             });
-            return System.Threading.Tasks.TaskExtensions.Unwrap(tcs.Task);
+            return tcs.Task.Unwrap();
         }
 
         private sealed class DispatcherSynchronizationContext : SynchronizationContext

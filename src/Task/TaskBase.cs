@@ -41,7 +41,7 @@ namespace Lib.Task
 
         public Task<bool> TryFastPrepareToStartAsync()
         {
-            return RunCmdAsync(() => System.Threading.Tasks.Task.FromResult(
+            return RunCmdAsync(() => Task.FromResult(
                 TrySetStatus(TaskStatus.PrepareToStarting, null, TaskStatus.Created, TaskStatus.Paused, TaskStatus.Canceled, TaskStatus.Faulted)
                 && TrySetStatus(TaskStatus.PrepareToStarted, null, TaskStatus.PrepareToStarting)));
         }
