@@ -20,8 +20,7 @@ namespace Lib.Task
         {
             lock (_lockCmd)
             {
-                if (Status != TaskStatus.Created && Status != TaskStatus.Paused
-                    && Status != TaskStatus.Canceled && Status != TaskStatus.Faulted)
+                if (!TaskBase.IsAny(Status, TaskBase.PrepareFromStatuses))
                 {
                     return false;
                 }

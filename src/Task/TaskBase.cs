@@ -20,6 +20,12 @@ namespace Lib.Task
         private readonly object _lockStatus = new object();
         private TaskStatus _status = TaskStatus.Created;
 
+        /// <summary>
+        /// The states from which a start may begin, for this class and SyncTaskBase.
+        /// </summary>
+        internal static readonly TaskStatus[] PrepareFromStatuses =
+            { TaskStatus.Created, TaskStatus.Paused, TaskStatus.Canceled, TaskStatus.Faulted };
+
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler<StatusChangedEventArgs> StatusChanged;
         public event Func<TaskBase, StaringEventArgs, Task> Starting;
@@ -37,12 +43,12 @@ namespace Lib.Task
         /// <summary>
         /// True where a start may begin.
         /// </summary>
-        public bool CanPrepareToStarting => IsAny(Status, TaskStatus.Created, TaskStatus.Paused, TaskStatus.Canceled, TaskStatus.Faulted);
+        public bool CanPrepareToStarting => IsAny(Status, PrepareFromStatuses);
 
         public Task<bool> TryFastPrepareToStartAsync()
         {
             return RunCmdAsync(() => Task.FromResult(
-                TrySetStatus(TaskStatus.PrepareToStarting, null, TaskStatus.Created, TaskStatus.Paused, TaskStatus.Canceled, TaskStatus.Faulted)
+                TrySetStatus(TaskStatus.PrepareToStarting, null, PrepareFromStatuses)
                 && TrySetStatus(TaskStatus.PrepareToStarted, null, TaskStatus.PrepareToStarting)));
         }
 
@@ -189,7 +195,7 @@ namespace Lib.Task
             return true;
         }
 
-        private static bool IsAny(TaskStatus status, params TaskStatus[] statuses)
+        internal static bool IsAny(TaskStatus status, params TaskStatus[] statuses)
         {
             return Array.IndexOf(statuses, status) >= 0;
         }
