@@ -43,8 +43,8 @@ namespace Lib.Transfer
                 await Task.CancelAsync(null, null);
                 tcs.TrySetCanceled();
             });
-            // Finished drops the registration, so a later cancel of the token does not touch a
-            // finished task.
+            // Finished and Faulted drop the registration, so a later cancel of the token does not
+            // touch an ended task.
             Task.Finished += (sender, args) =>
             {
                 tokenReg.Dispose();
@@ -52,6 +52,7 @@ namespace Lib.Transfer
             };
             Task.Faulted += (sender, args) =>
             {
+                tokenReg.Dispose();
                 tcs.TrySetException(args.Exception);
             };
             // Handlers are attached before starting, so an early Finished or Faulted is not

@@ -146,7 +146,7 @@ namespace Lib.Transfer
                 if (disposing)
                 {
                     // 释放托管状态(托管对象)。
-                    CancelTokenSource.Dispose();
+                    CancelTokenSource?.Dispose();
                 }
 
                 _disposed = true;

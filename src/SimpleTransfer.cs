@@ -56,7 +56,7 @@ namespace Lib.Transfer
                 tcs.TrySetResult(null);
             };
             // Fires only after RawTransfer's retry has given up.
-            _rawTransfer.Faulted += (sender, args) => { tcs.TrySetException(args.Exception); };
+            _rawTransfer.Faulted += (sender, args) => { tokenReg.Dispose(); tcs.TrySetException(args.Exception); };
             _rawTransfer.Start();
             // The result is set by events, not by the RawTransfer task.
             return tcs.Task;

@@ -188,6 +188,7 @@ namespace Lib.Transfer.Tests
             var startedStatus = download.Status;
             download.Pause();
             refused.Start();
+            new WaitingDownload("never started").Dispose();
 
             Assert.Equal("remote>save", download.Called);
             Assert.Equal(TaskStatus.Started, startedStatus);
