@@ -75,7 +75,7 @@ namespace Lib.Transfer
             try
             {
                 var items = _client.GetListing(path).ToList();
-                Fiter(items);
+                Filter(items);
                 return items;
             }
             catch (Exception ex)
@@ -127,7 +127,7 @@ namespace Lib.Transfer
 
             log?.Info($"GetDir:{path}");
             var items = _client.GetListing(path).ToList();
-            Fiter(items);
+            Filter(items);
 
             if (log != null)
             {
@@ -183,7 +183,7 @@ namespace Lib.Transfer
         private void GetItemsRecursiveByEvent(string path)
         {
             var items = this._client.GetListing(path).ToList();
-            Fiter(items);
+            Filter(items);
             Invoke(items, false);
             foreach (var item in items)
             {
@@ -197,7 +197,7 @@ namespace Lib.Transfer
         /// <summary>
         /// Links are removed so they are neither returned nor walked into.
         /// </summary>
-        private static void Fiter(List<FtpListItem> items)
+        private static void Filter(List<FtpListItem> items)
         {
             items.RemoveAll(i => i.Type == FtpFileSystemObjectType.Link);
         }

@@ -6,7 +6,7 @@ namespace Lib.Transfer
     public sealed class HttpGetReader : IGetReader
     {
         private readonly HttpPath _path;
-        private WebResponse _respone;
+        private WebResponse _response;
 
         public HttpGetReader(HttpPath path)
         {
@@ -27,15 +27,15 @@ namespace Lib.Transfer
             if (initPosition > 0)
                 request.AddRange(initPosition);
             // Response kept in a field so its stream stays open until Dispose.
-            _respone = request.GetResponse();
-            return (_respone.GetResponseStream(), fileSize, false);
+            _response = request.GetResponse();
+            return (_response.GetResponseStream(), fileSize, false);
         }
 
         public long GetFileTotalSize()
         {
-            using (var respone = ((HttpWebRequest)WebRequest.Create(_path.Path)).GetResponse())
+            using (var response = ((HttpWebRequest)WebRequest.Create(_path.Path)).GetResponse())
             {
-                return respone.ContentLength;
+                return response.ContentLength;
             }
         }
 
@@ -44,7 +44,7 @@ namespace Lib.Transfer
         /// <inheritdoc />
         public void Dispose()
         {
-            _respone?.Dispose();
+            _response?.Dispose();
         }
         #endregion
     }

@@ -12,7 +12,7 @@ namespace Lib.Transfer
         private long _totalSize;
         private long _initTotalSize;
         private readonly SyncDictionary<object, TwoSizesEventArgs> _dic = new SyncDictionary<object, TwoSizesEventArgs>();
-        private readonly object _lockObj_P = new object();
+        private readonly object _lockObj = new object();
 
         public void Update(object t, long currSize, long totalSize)
         {
@@ -44,10 +44,10 @@ namespace Lib.Transfer
         /// </summary>
         public long InitTotalSize
         {
-            get { lock (_lockObj_P) { return _initTotalSize; } }
+            get { lock (_lockObj) { return _initTotalSize; } }
             set
             {
-                lock (_lockObj_P)
+                lock (_lockObj)
                 {
                     _initTotalSize = value;
                     if (InitTotalSize > TotalSize)
@@ -59,14 +59,14 @@ namespace Lib.Transfer
         }
         public long CurrSize
         {
-            get { lock (_lockObj_P) { return _currSize; } }
-            private set { lock (_lockObj_P) { _currSize = value; } }
+            get { lock (_lockObj) { return _currSize; } }
+            private set { lock (_lockObj) { _currSize = value; } }
         }
 
         public long TotalSize
         {
-            get { lock (_lockObj_P) { return _totalSize; } }
-            private set { lock (_lockObj_P) { _totalSize = value; } }
+            get { lock (_lockObj) { return _totalSize; } }
+            private set { lock (_lockObj) { _totalSize = value; } }
         }
     }
 }

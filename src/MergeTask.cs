@@ -155,8 +155,8 @@ namespace Lib.Transfer
 
             // Measured before the group is created, so it can be passed in as the group's initial
             // total size.
-            var initTotaolSize = await GetFileTotalSizes(this._csc.Token, this.TransferPaths, this._log);
-            this._tg = new TaskGroup<TransferTask>(_dispatcher, tasks, this._runCount, initTotaolSize);
+            var initTotalSize = await GetFileTotalSizes(this._csc.Token, this.TransferPaths, this._log);
+            this._tg = new TaskGroup<TransferTask>(_dispatcher, tasks, this._runCount, initTotalSize);
             this._tg.Finished += TgFinished;
             this._tg.Faulted += TgFaulted;
             this._tg.Progress += TgProgress;
