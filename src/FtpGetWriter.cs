@@ -62,18 +62,18 @@ namespace Lib.Transfer
                 }
             }
 
-            var initP = fileSize;
+            var initPosition = fileSize;
             // Example: a missing file gives -1, clamped to offset 0.
-            if (initP < 0)
-                initP = 0;
+            if (initPosition < 0)
+                initPosition = 0;
 
             if (fileSize == -1)//用fileSize为-1来判断文件是否为新建
-                return (_client.OpenWrite(_path.Path, FtpDataType.Binary), initP, false);
+                return (_client.OpenWrite(_path.Path, FtpDataType.Binary), initPosition, false);
 
             //之前存在，但是可能已经被删除，所以增加容错
             try
             {
-                return (_client.OpenAppend(_path.Path, FtpDataType.Binary), initP, false);
+                return (_client.OpenAppend(_path.Path, FtpDataType.Binary), initPosition, false);
 
             }
             catch (FtpCommandException e)
@@ -81,8 +81,8 @@ namespace Lib.Transfer
                 // Any other code propagates. Only 550 restarts the write from offset 0.
                 if (e.CompletionCode != "550")//550错误，远程服务器拒绝命令
                     throw;
-                initP = 0;//之前创建了文件，但是又删掉，传输起始点为0
-                return (_client.OpenWrite(_path.Path, FtpDataType.Binary), initP, false);
+                initPosition = 0;//之前创建了文件，但是又删掉，传输起始点为0
+                return (_client.OpenWrite(_path.Path, FtpDataType.Binary), initPosition, false);
             }
         }
 

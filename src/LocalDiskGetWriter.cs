@@ -53,9 +53,9 @@ namespace Lib.Transfer
             writeStream.Seek(writeStream.Length, SeekOrigin.Current);
             // The existing length is the resume offset. Example: a 4096-byte file resumes at 4096,
             // and a new file at 0.
-            long initP = writeStream.Length;
+            long initPosition = writeStream.Length;
 
-            return (writeStream, initP, false);
+            return (writeStream, initPosition, false);
         }
 
         #region Dispose

@@ -129,7 +129,7 @@ namespace Lib.Transfer
                 }
                 // Progress counts from the resume point, so reports are file positions, not bytes
                 // copied in this run.
-                var readerP = rw.InitPosition;
+                var readerPosition = rw.InitPosition;
                 var buffer = new byte[rw.ReadBuffSize];
                 // The first read is synchronous. Later reads take the token, so cancellation is
                 // seen only between chunks.
@@ -138,8 +138,8 @@ namespace Lib.Transfer
                 while (length > 0)
                 {
                     rw.WriteStream.Write(buffer, 0, length);
-                    readerP += length;
-                    OnProgress(new TwoSizesEventArgs(readerP, rw.TotalSize));
+                    readerPosition += length;
+                    OnProgress(new TwoSizesEventArgs(readerPosition, rw.TotalSize));
 
                     length = await rw.ReadStream.ReadAsync(buffer, 0, rw.ReadBuffSize, token);
                 }
