@@ -33,7 +33,7 @@ namespace Lib.Transfer
 
         public long GetFileTotalSize()
         {
-            using (var response = ((HttpWebRequest)WebRequest.Create(_path.Path)).GetResponse())
+            using (var response = WebRequest.Create(_path.Path).GetResponse())
             {
                 return response.ContentLength;
             }

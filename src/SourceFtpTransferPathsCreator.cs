@@ -45,8 +45,7 @@ namespace Lib.Transfer
                 {
                     var items = ftpCmd.GetItems(srcPath.Path);
                     items.RemoveAll(i => i.Type == FluentFTP.FtpFileSystemObjectType.Directory);
-                    var items2 = items.ConvertAll(i => (path: i.FullName, isDir: false));
-                    list.AddRange(items2);
+                    list.AddRange(items.ConvertAll(i => (path: i.FullName, isDir: false)));
                 }
                 return list;
             }
@@ -54,8 +53,7 @@ namespace Lib.Transfer
             {
                 var items = ftpCmd.GetItemsRecursive(srcPath.Path, token, log);
                 items.RemoveAll(i => i.Type == FluentFTP.FtpFileSystemObjectType.Directory);
-                var items2 = items.ConvertAll(i => (path: i.FullName, isDir: false));
-                list.AddRange(items2);
+                list.AddRange(items.ConvertAll(i => (path: i.FullName, isDir: false)));
             }
             // Checked only after the recursive walk has finished. More than 5000 files throws, and
             // Create fails with it.
